@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using Mimevel.CRM.SDK.Callback;
 using Mimevel.CRM.SDK.Models;
 
 var builder = WebApplication.CreateBuilder(new WebApplicationOptions
@@ -184,7 +185,7 @@ ApiResult Send(SendBody body, bool allowEmail, List<TemplateParamater>? template
             return Refuse(404, $"No template is named '{body.Template?.Name}'.");
         }
 
-        if (template.Status != "APPROVED")
+        if (template.Status != TemplateStatuses.Approved)
         {
             return Refuse(409, $"The template '{template.Name}' is {template.Status}, not APPROVED.");
         }
@@ -233,7 +234,7 @@ TemplateModel Describe(StubTemplate template) => new()
     Name = template.Name,
     Category = template.Category,
     Status = template.Status,
-    Sendable = template.Status == "APPROVED",
+    Sendable = template.Status == TemplateStatuses.Approved,
     Parameters = Parameters(template)
 };
 
