@@ -137,13 +137,14 @@ namespace Mimevel.CRM.SDK.Tests
             var data = CallbackPayload.ParseInteractiveData("""{"Type":"button_reply","Buttons":{"Button1":{"ID":"yes","Text":"Yes"}}}""");
             var step = CallbackDispatcher.Read<AutomationStepCallback>("""{"StepID":3,"Reply":"{\"id\":\"opt-2\",\"title\":\"Tuesday\"}"}""");
             var complete = CallbackDispatcher.Read<AutomationCompleteCallback>("""{"Status":"Done","Body":"[\"Thandi\",\"Tuesday\"]"}""");
+            var reply = step.ReplyAsInteractive()!;
 
             Assert.Equal("yes", data!.Buttons!.Button1!.ID);
             Assert.Equal("https://x.test/a.png", CallbackPayload.ParseMedia("""{"FileUrl":"https://x.test/a.png"}""")!.FileUrl);
             Assert.Equal(-33.9, CallbackPayload.ParseLocation("""{"Latitude":-33.9,"longitude":18.4}""")!.Latitude);
             Assert.Equal("Yes", CallbackPayload.ParseInteractiveReply("""{"id":"yes","title":"Yes"}""")!.Title);
             Assert.Equal("21km", CallbackPayload.ParseFlowResponse("""{"distance":"21km", /* note */ "flow_token":"t"}""")["distance"].GetString());
-            Assert.Equal(("opt-2", "Tuesday"), (step.ReplyAsInteractive()!.ID, step.ReplyAsInteractive()!.Title));
+            Assert.Equal(("opt-2", "Tuesday"), (reply.ID, reply.Title));
             Assert.Equal(new[] { "Thandi", "Tuesday" }, complete.Replies());
         }
 
