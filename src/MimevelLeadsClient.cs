@@ -107,8 +107,9 @@ namespace Mimevel.CRM.SDK
                             continue;
                         }
 
-                        // A page boundary can land on the same row twice.
-                        if (seen.Add(lead.LeadID ?? ""))
+                        // A page boundary can land on the same row twice; a lead without an id
+                        // can't be matched, so each one is kept.
+                        if (lead.LeadID == null || seen.Add(lead.LeadID))
                         {
                             leads.Add(lead);
                         }

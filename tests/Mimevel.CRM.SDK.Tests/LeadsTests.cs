@@ -36,13 +36,13 @@ namespace Mimevel.CRM.SDK.Tests
         {
             var handler = new RecordingHandler()
                 .Answer("""{"success":true,"Leads":[{"LeadID":"L1"},{"LeadID":"L2"}],"NextCursor":"c2"}""")
-                .Answer("""{"success":true,"Leads":[{"LeadID":"L2"},{"LeadID":"l2"},null],"NextCursor":"c3"}""")
+                .Answer("""{"success":true,"Leads":[{"LeadID":"L2"},{"LeadID":"l2"},null,{"FullName":"A"},{"LeadID":null,"FullName":"B"}],"NextCursor":"c3"}""")
                 .Answer("""{"success":true,"Leads":[{"LeadID":"L4"}],"NextCursor":""}""");
             var query = new LeadQuery { FormID = "F1", Limit = 2 };
 
             var leads = await new MimevelLeadsClient(handler.Client()).GetAllLeadsAsync(From, Until, query);
 
-            Assert.Equal(new[] { "L1", "L2", "l2", "L4" }, leads.Select(lead => lead.LeadID));
+            Assert.Equal(new[] { "L1", "L2", "l2", null, null, "L4" }, leads.Select(lead => lead.LeadID));
             Assert.Equal(
                 new[] { "&formId=F1&limit=2", "&formId=F1&cursor=c2&limit=2", "&formId=F1&cursor=c3&limit=2" },
                 handler.Requests.Select(r => r.Request.RequestUri!.Query[r.Request.RequestUri.Query.IndexOf("&formId")..]));
