@@ -91,7 +91,7 @@ namespace Mimevel.CRM.SDK
         public async Task<string> TestAsync(CancellationToken cancellationToken = default)
         {
             // Returns the raw body without deserialising it.
-            var response = await _httpClient.GetAsync("api/v4.0/CRMApi/Messaging/Test",
+            var response = await _httpClient.GetAsync(BaseRoute + "/Test",
                 cancellationToken);
 
             return await ReadAsync("Test", response);
@@ -131,7 +131,7 @@ namespace Mimevel.CRM.SDK
             var content = new StringContent(JsonSerializer.Serialize(data, _jsonOptions),
                 Encoding.UTF8, "application/json");
 
-            var response = await _httpClient.PostAsync("api/v4.0/CRMApi/Messaging/" + endpoint,
+            var response = await _httpClient.PostAsync(BaseRoute + "/" + endpoint,
                 content, cancellationToken);
 
             // Reads the body before deserialising so a failing status throws with the body intact.
@@ -140,7 +140,7 @@ namespace Mimevel.CRM.SDK
 
         private async Task<T> GetAsync<T>(string endpoint, CancellationToken cancellationToken)
         {
-            var response = await _httpClient.GetAsync("api/v4.0/CRMApi/Messaging/" + endpoint,
+            var response = await _httpClient.GetAsync(BaseRoute + "/" + endpoint,
                 cancellationToken);
 
             return JsonSerializer.Deserialize<T>(await ReadAsync(endpoint, response), _jsonOptions);
