@@ -24,15 +24,15 @@ namespace Mimevel.CRM.SDK.Callback
 
 		public string Error { get; }
 
-		// / <summary>True if a handler method ran to completion.</summary>
+		/// <summary>True if a handler method ran to completion.</summary>
 		public bool Handled =>
 			Status == CallbackDispatchStatus.Handled;
 
-		// / <summary>
-		// / The HTTP status a webhook endpoint should answer with: 200 when
-		// / the callback was handled, 404 for an unknown endpoint and 400
-		// / for an empty or unreadable payload.
-		// / </summary>
+		/// <summary>
+		/// The HTTP status a webhook endpoint should answer with: 200 when
+		/// the callback was handled, 404 for an unknown endpoint and 400
+		/// for an empty or unreadable payload.
+		/// </summary>
 		public int SuggestedStatusCode =>
 			Status switch
 			{
@@ -68,12 +68,12 @@ namespace Mimevel.CRM.SDK.Callback
 				handler ?? throw new ArgumentNullException (nameof(handler));
 		}
 
-		// / <summary>
-		// / Maps a callback URL to the endpoint constant, or null when the path
-		// / is not a known TaltaRia callback. Matching is on the final
-		// / segment, so
-		// / a callback URL may carry a prefix or a query string.
-		// / </summary>
+		/// <summary>
+		/// Maps a callback URL to the endpoint constant, or null when the path
+		/// is not a known TaltaRia callback. Matching is on the final
+		/// segment, so
+		/// a callback URL may carry a prefix or a query string.
+		/// </summary>
 		public static string MatchEndpoint (string path)
 		{
 			if (string.IsNullOrWhiteSpace (path)) {
@@ -117,14 +117,14 @@ namespace Mimevel.CRM.SDK.Callback
 		public static bool Handles (string path) =>
 			MatchEndpoint (path) != null;
 
-		// / <summary>
-		// / Reads the JSON body of a callback POST and dispatches it to the
-		// / matching handler method, so the server calls one method rather
-		// / than
-		// / pairing each endpoint with its DTO. Answer the POST
-		// / using
-		// / <see cref="CallbackDispatchResult.SuggestedStatusCode" />.
-		// / </summary>
+		/// <summary>
+		/// Reads the JSON body of a callback POST and dispatches it to the
+		/// matching handler method, so the server calls one method rather
+		/// than
+		/// pairing each endpoint with its DTO. Answer the POST
+		/// using
+		/// <see cref="CallbackDispatchResult.SuggestedStatusCode" />.
+		/// </summary>
 		public async Task<CallbackDispatchResult> DispatchAsync (
 			string path,
 			string json,
@@ -282,9 +282,9 @@ namespace Mimevel.CRM.SDK.Callback
 			);
 		}
 
-		// / <summary>
-		// / Reads a callback body with the dispatcher's serializer options.
-		// / </summary>
+		/// <summary>
+		/// Reads a callback body with the dispatcher's serializer options.
+		/// </summary>
 		public static T Read<T> (string json) =>
 			JsonSerializer.Deserialize<T> (json, Options);
 	}
