@@ -24,10 +24,10 @@ namespace Mimevel.CRM.SDK
         /// runtime.
         /// </summary>
         public static IHttpClientBuilder AddMimevelWhatsappClient(this IServiceCollection services, Action<IServiceProvider, System.Net.Http.HttpClient> configureClient)
-            => services.HttpClientBuilder(configureClient);
+            => services.AddWhatsappHttpClient(configureClient);
 
         public static IHttpClientBuilder AddMimevelWhatsappClient(this IServiceCollection services, string baseAddress)
-            => services.HttpClientBuilder((_, client) => client.BaseAddress = new Uri(baseAddress));
+            => services.AddWhatsappHttpClient((_, client) => client.BaseAddress = new Uri(baseAddress));
 
         /// <summary>
         /// Has no overload taking a configure delegate, unlike the WhatsApp and leads clients.
@@ -46,7 +46,7 @@ namespace Mimevel.CRM.SDK
         /// <summary>
         /// The private helper keeps both AddMimevelWhatsappClient overloads on one registration.
         /// </summary>
-        private static IHttpClientBuilder HttpClientBuilder(this IServiceCollection services, Action<IServiceProvider, System.Net.Http.HttpClient> configureClient)
+        private static IHttpClientBuilder AddWhatsappHttpClient(this IServiceCollection services, Action<IServiceProvider, System.Net.Http.HttpClient> configureClient)
             => services.AddHttpClient<IMimevelWhatsappClient, MimevelWhatsappClient>(configureClient);
     }
 }
