@@ -211,7 +211,7 @@ ApiResult Accept(string to, DateTime? scheduleDate)
         Success = true,
         MessageID = Guid.NewGuid(),
         ToID = to,
-        MessageStatus = scheduled ? "queued" : "sent",
+        MessageStatus = scheduled ? MessageStatuses.Queued : MessageStatuses.Sent,
         Scheduled = scheduled,
         ScheduleDate = scheduled ? scheduleDate : null,
         SentDate = scheduled ? null : now
